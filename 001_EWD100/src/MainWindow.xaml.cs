@@ -766,7 +766,7 @@ namespace EWD100
 
         private void ListViewProfile_DragEnter(object sender, DragEventArgs e)
         {
-            if (!e.Data.GetDataPresent("draggedEwdCommand") ||
+            if (!e.Data.GetDataPresent("myEwdCommand") ||
                 sender == e.Source)
             {
                 e.Effects = DragDropEffects.None;

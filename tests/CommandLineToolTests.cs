@@ -18,7 +18,7 @@ namespace EWD100.Tests
         [InlineData("pt500=-195", "0x21 -1950")]
         [InlineData("pt1000=850", "0x22 8500")]
         [InlineData("ntc10k=22.5", "0x30 225")]
-        [InlineData("ntc100k=-12.3", "0x31 -123")]
+        [InlineData("ntc100k=-12,3", "0x31 -123")]
         public void SetsValueOfEachKind(string parameter, string deviceLine)
         {
             string output = this.fixture.RunTool("portname=" + this.fixture.PortName, parameter);
@@ -33,6 +33,14 @@ namespace EWD100.Tests
             string output = this.fixture.RunTool("portname=" + this.fixture.PortName, "version");
 
             Assert.Equal("Bootloader Version: 1.0.300\r\nApplication Version: 2.1.1000\n", output);
+        }
+
+        [Fact]
+        public void VersionWithoutAnswerSaysSo()
+        {
+            string output = this.fixture.RunTool("portname=/dev/ttyNoDevice", "version");
+
+            Assert.EndsWith("Die Version konnte nicht gelesen werden\n", output);
         }
 
         [Fact]
@@ -67,6 +75,22 @@ namespace EWD100.Tests
             string output = this.fixture.RunTool(("portname=" + this.fixture.PortName + " " + parameters).Split(' '));
 
             Assert.StartsWith(message + "\n", output);
+            Assert.Equal(deviceLines, this.fixture.DeviceLineCount);
+        }
+
+        [Theory]
+        [InlineData("pt100=abc")]
+        [InlineData("pt500=abc")]
+        [InlineData("pt1000=abc")]
+        [InlineData("ntc10k=abc")]
+        [InlineData("ntc100k=abc")]
+        public void RefusesValuesThatAreNoNumbersWithoutSending(string parameter)
+        {
+            int deviceLines = this.fixture.DeviceLineCount;
+
+            string output = this.fixture.RunTool("portname=" + this.fixture.PortName, parameter);
+
+            Assert.StartsWith("Gültigen Zahlenwert angeben! ", output);
             Assert.Equal(deviceLines, this.fixture.DeviceLineCount);
         }
     }

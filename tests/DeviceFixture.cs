@@ -39,7 +39,8 @@ namespace EWD100.Tests
         public string PortName { get; private set; }
 
         /// <summary>
-        /// Runs the tool with the arguments under a German locale and gives what it printed.
+        /// Runs the tool with the arguments under an English locale, whose decimal separator is the
+        /// point, and gives what it printed.
         /// </summary>
         public string RunTool(params string[] arguments)
         {
@@ -99,7 +100,7 @@ namespace EWD100.Tests
             {
                 startInfo.ArgumentList.Add(argument);
             }
-            startInfo.Environment["LANG"] = "de_DE.UTF-8";
+            startInfo.Environment["LANG"] = "en_US.UTF-8";
             startInfo.RedirectStandardOutput = true;
             return Process.Start(startInfo);
         }

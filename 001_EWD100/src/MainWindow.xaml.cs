@@ -546,7 +546,10 @@ namespace EWD100
 
         private void ButtonSetNTC10K_Click(object sender, RoutedEventArgs e)
         {
-            if (tbNtc10KInput.Text != Ntc10KInput.ToString())
+            // The text box is bound to a string, so only the parse shows a text that is no number.
+            double ntcValue;
+            if (tbNtc10KInput.Text != Ntc10KInput.ToString() ||
+                !double.TryParse(Ntc10KInput.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ntcValue))
             {
                 MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.\nDer NTC Temperaturwert muss zwischen -40.0 und 125.0 liegen und maximal eine Nachkommastelle haben.");
                 return;
@@ -565,7 +568,10 @@ namespace EWD100
 
         private void ButtonAddNTC10K_Click(object sender, RoutedEventArgs e)
         {
-            if (tbNtc10KInput.Text != Ntc10KInput.ToString())
+            // The text box is bound to a string, so only the parse shows a text that is no number.
+            double ntcValue;
+            if (tbNtc10KInput.Text != Ntc10KInput.ToString() ||
+                !double.TryParse(Ntc10KInput.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ntcValue))
             {
                 MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.\nDer NTC Temperaturwert muss zwischen -40.0 und 125.0 liegen und maximal eine Nachkommastelle haben.");
                 return;
@@ -584,7 +590,10 @@ namespace EWD100
 
         private void ButtonSetNTC100K_Click(object sender, RoutedEventArgs e)
         {
-            if (tbNtc100KInput.Text != Ntc100KInput.ToString())
+            // The text box is bound to a string, so only the parse shows a text that is no number.
+            double ntcValue;
+            if (tbNtc100KInput.Text != Ntc100KInput.ToString() ||
+                !double.TryParse(Ntc100KInput.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ntcValue))
             {
                 MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.\nDer NTC Temperaturwert muss zwischen -40.0 und 125.0 liegen und maximal eine Nachkommastelle haben.");
                 return;
@@ -601,7 +610,10 @@ namespace EWD100
 
         private void ButtonAddNTC100K_Click(object sender, RoutedEventArgs e)
         {
-            if (tbNtc100KInput.Text != Ntc100KInput.ToString())
+            // The text box is bound to a string, so only the parse shows a text that is no number.
+            double ntcValue;
+            if (tbNtc100KInput.Text != Ntc100KInput.ToString() ||
+                !double.TryParse(Ntc100KInput.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ntcValue))
             {
                 MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.\nDer NTC Temperaturwert muss zwischen -40.0 und 125.0 liegen und maximal eine Nachkommastelle haben.");
                 return;
@@ -708,6 +720,13 @@ namespace EWD100
         {
             EwdCommand currentCommand=SelectedProfileEntry;
             int index = Profile.Commands.IndexOf(SelectedProfileEntry);
+            // Deleting or deselecting the running entry leaves the run without its cursor, so the
+            // run ends.
+            if (currentCommand == null)
+            {
+                this.profileTimer.Stop();
+                return;
+            }
 
             // Opcode 0xFF marks a pause. Pauses are handled locally and are never sent to the
             // device.
@@ -930,6 +949,12 @@ namespace EWD100
 
         private void ButtonSetProgramm_Click(object sender, RoutedEventArgs e)
         {
+            // A click while a transfer is still running is ignored, since BackgroundWorker throws
+            // InvalidOperationException when it is started again.
+            if (programmDataWriter.IsBusy)
+            {
+                return;
+            }
             ProgressVisibility = Visibility.Visible;
             Progress = 0;
             // The Programmdatas dependency property can only be read on the UI thread, so the list
@@ -940,8 +965,6 @@ namespace EWD100
                 progdata.Add(new ProgrammDataContent(data));
             }
 
-            // BackgroundWorker throws InvalidOperationException if this is called while an earlier
-            // transfer is still running.
             programmDataWriter.RunWorkerAsync(progdata);
         }
 
@@ -949,8 +972,14 @@ namespace EWD100
         {
             // Hidden keeps the bar's layout space, matching the registered default.
             ProgressVisibility = Visibility.Hidden;
+            // An exception in the worker, e.g. from a temperature that is no number, ends the
+            // transfer and leaves no Result to read.
+            if (e.Error != null)
+            {
+                MessageBox.Show(string.Format("Fehler bei der Übertragung: {0}", e.Error.Message));
+            }
             // A null result means all entries were written, so no message is shown.
-            if (e.Result != null)
+            else if (e.Result != null)
             {
                 MessageBox.Show(e.Result.ToString());
             }
@@ -1036,7 +1065,13 @@ namespace EWD100
             // synchronously on the UI thread for the selected row only.
             if (SelectedProgrammdata != null)
             {
-                short tempValue = (short)(double.Parse(SelectedProgrammdata.Temperature.Replace(',', '.'), CultureInfo.InvariantCulture) * 10);
+                double temperature;
+                if (!double.TryParse(SelectedProgrammdata.Temperature.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temperature))
+                {
+                    MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.");
+                    return;
+                }
+                short tempValue = (short)(temperature * 10);
                 byte[] data = new byte[7];
                 data[0] = (byte)(SelectedProgrammdata.Index / 0x100);
                 data[1] = (byte)(SelectedProgrammdata.Index);

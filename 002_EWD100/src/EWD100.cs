@@ -36,22 +36,22 @@ namespace EWD100
                 {
                     // The splitter strips a leading "-", "--" or "/" and splits at "=" or ":".
                     // "-pt100=25" gives three parts with an empty first part, "pt100=25" gives
-                    // two, and "version" gives one.
+                    // two, "version" gives one, and "-version" gives an empty part and the name.
                     parameters = splitter.Split(_parameter, 3);
 
                     if (parameters.Length == 3)
                     {
-                        // Keys and values are lowercased. A repeated key makes Add throw, so the
-                        // same parameter given twice ends the program.
-                        dictionaryParameters.Add(parameters[1].ToLower(), parameters[2].ToLower());
+                        // Keys and values are lowercased. A repeated key keeps the value given
+                        // last.
+                        dictionaryParameters[parameters[1].ToLower()] = parameters[2].ToLower();
                     }
-                    else if (parameters.Length == 2)
+                    else if (parameters.Length == 2 && parameters[0] != "")
                     {
-                        dictionaryParameters.Add(parameters[0].ToLower(), parameters[1].ToLower());
+                        dictionaryParameters[parameters[0].ToLower()] = parameters[1].ToLower();
                     }
                     else
                     {
-                        dictionaryParameters.Add(parameters[0].ToLower(), "");
+                        dictionaryParameters[parameters[parameters.Length - 1].ToLower()] = "";
                     }
                 }
 
@@ -222,9 +222,9 @@ namespace EWD100
 
         private static void SetPt100Value(Dictionary<string, string> dictionaryParameters, ComPortDevice comPortDevice)
         {
-            // On a parse failure the value stays 0, which passes the range and step check, so 0 °C
-            // is sent.
-            int pt100Value = 0;
+            // On a parse failure the value stays int.MinValue, which fails the range check, so
+            // nothing is sent.
+            int pt100Value = int.MinValue;
             try
             {
                 pt100Value = int.Parse(dictionaryParameters["pt100"]);
@@ -257,7 +257,7 @@ namespace EWD100
 
         private static void SetPt500Value(Dictionary<string, string> dictionaryParameters, ComPortDevice comPortDevice)
         {
-            int pt500Value = 0;
+            int pt500Value = int.MinValue;
             try
             {
                 pt500Value = int.Parse(dictionaryParameters["pt500"]);
@@ -289,7 +289,7 @@ namespace EWD100
 
         private static void SetPt1000Value(Dictionary<string, string> dictionaryParameters, ComPortDevice comPortDevice)
         {
-            int pt1000Value = 0;
+            int pt1000Value = int.MinValue;
             try
             {
                 pt1000Value = int.Parse(dictionaryParameters["pt1000"]);
@@ -321,13 +321,14 @@ namespace EWD100
 
         private static void SetNTC10KValue(Dictionary<string, string> dictionaryParameters, ComPortDevice comPortDevice)
         {
-            // On a parse failure the value stays 0.0, which is in range, so 0 °C is sent.
-            double ntc10KValue = 0;
+            // On a parse failure the value stays NaN, which fails the range check, so nothing is
+            // sent.
+            double ntc10KValue = double.NaN;
             try
             {
-                // '.' is turned into ',' so "22.5" parses as 22,5. This depends on the current
-                // culture using a comma as the decimal separator.
-                ntc10KValue = double.Parse(dictionaryParameters["ntc10k"].Replace('.', ','));
+                // ',' is turned into '.' so "22,5" and "22.5" both parse as 22.5 under the
+                // invariant culture, whatever the culture of the system.
+                ntc10KValue = double.Parse(dictionaryParameters["ntc10k"].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (System.FormatException fe)
             {
@@ -360,13 +361,13 @@ namespace EWD100
 
         private static void SetNTC100KValue(Dictionary<string, string> dictionaryParameters, ComPortDevice comPortDevice)
         {
-            // On a parse failure the value stays 0.0, which is in range, so 0 °C is sent.
-            double ntc100KValue = 0;
+            // On a parse failure the value stays NaN, which fails the range check, so nothing is
+            // sent.
+            double ntc100KValue = double.NaN;
             try
             {
-                // '.' becomes ',' so "22.5" parses correctly in cultures that use a comma as the
-                // decimal separator.
-                ntc100KValue = double.Parse(dictionaryParameters["ntc100k"].Replace('.',','));
+                // ',' becomes '.' so both separators parse under the invariant culture.
+                ntc100KValue = double.Parse(dictionaryParameters["ntc100k"].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (System.FormatException fe)
             {
@@ -402,8 +403,12 @@ namespace EWD100
             dictionaryParameters.Remove("version");
             var response = comPortDevice.SendCommandToDevice((byte)Opcode.FirmwareVersion, new byte[0] { }, 10);
             // The version data begins at byte 3. Each version is major.minor.build, where build is
-            // a big-endian 16-bit number, e.g. bytes 0x01 0x02 give build 258. The response must
-            // be at least 11 bytes long.
+            // a big-endian 16-bit number, e.g. bytes 0x01 0x02 give build 258. A shorter or empty
+            // response, e.g. when the port did not open, holds no versions.
+            if (response.Length < 11)
+            {
+                return "Die Version konnte nicht gelesen werden";
+            }
             string result = "Bootloader Version: " + response[3] + "." + response[4] + "." + ((response[5] << 8) + response[6]) +
                 "\r\nApplication Version: " + response[7] + "." + response[8] + "." + ((response[9] << 8) + response[10]);
             return result;

@@ -283,6 +283,15 @@ namespace EWD100
             return null;
         }
 
+        /// <summary>
+        /// Reads a temperature typed with a comma or a dot, under the invariant culture. False for
+        /// a text that is no number.
+        /// </summary>
+        private static bool TryParseDegree(string value, out double degree)
+        {
+            return double.TryParse(value.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out degree);
+        }
+
         private void UpdateComports()
         {
             // A new collection replaces the old list. The selection is cleared so a port that has
@@ -549,7 +558,7 @@ namespace EWD100
             // The text box is bound to a string, so only the parse shows a text that is no number.
             double ntcValue;
             if (tbNtc10KInput.Text != Ntc10KInput.ToString() ||
-                !double.TryParse(Ntc10KInput.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ntcValue))
+                !TryParseDegree(Ntc10KInput, out ntcValue))
             {
                 MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.\nDer NTC Temperaturwert muss zwischen -40.0 und 125.0 liegen und maximal eine Nachkommastelle haben.");
                 return;
@@ -557,7 +566,7 @@ namespace EWD100
 
             // NTC input may use a comma or a dot. The value is scaled to tenths and truncated by
             // the int cast: "-12,5" becomes -125 and "25.3" becomes 253.
-            double tempValue = double.Parse(Ntc10KInput.Replace(',', '.'), CultureInfo.InvariantCulture)*10;
+            double tempValue = ntcValue * 10;
             byte[] answer = this.devicecommunication.SendCommandToDevice(0x30, (int)tempValue, 10);
             if (answer.Length == 0)
             {
@@ -571,13 +580,13 @@ namespace EWD100
             // The text box is bound to a string, so only the parse shows a text that is no number.
             double ntcValue;
             if (tbNtc10KInput.Text != Ntc10KInput.ToString() ||
-                !double.TryParse(Ntc10KInput.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ntcValue))
+                !TryParseDegree(Ntc10KInput, out ntcValue))
             {
                 MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.\nDer NTC Temperaturwert muss zwischen -40.0 und 125.0 liegen und maximal eine Nachkommastelle haben.");
                 return;
             }
 
-            double tempDoubleValue = double.Parse(Ntc10KInput.Replace(',', '.'), CultureInfo.InvariantCulture) * 10;
+            double tempDoubleValue = ntcValue * 10;
             int tempValue = (int)tempDoubleValue;
             int index = this.Profile.Commands.Count;
             if (SelectedProfileEntry != null)
@@ -593,13 +602,13 @@ namespace EWD100
             // The text box is bound to a string, so only the parse shows a text that is no number.
             double ntcValue;
             if (tbNtc100KInput.Text != Ntc100KInput.ToString() ||
-                !double.TryParse(Ntc100KInput.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ntcValue))
+                !TryParseDegree(Ntc100KInput, out ntcValue))
             {
                 MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.\nDer NTC Temperaturwert muss zwischen -40.0 und 125.0 liegen und maximal eine Nachkommastelle haben.");
                 return;
             }
 
-            double tempValue = double.Parse(Ntc100KInput.Replace(',', '.'), CultureInfo.InvariantCulture) * 10;
+            double tempValue = ntcValue * 10;
             byte[] answer = this.devicecommunication.SendCommandToDevice(0x31, (int)tempValue, 10);
             if (answer.Length == 0)
             {
@@ -613,13 +622,13 @@ namespace EWD100
             // The text box is bound to a string, so only the parse shows a text that is no number.
             double ntcValue;
             if (tbNtc100KInput.Text != Ntc100KInput.ToString() ||
-                !double.TryParse(Ntc100KInput.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ntcValue))
+                !TryParseDegree(Ntc100KInput, out ntcValue))
             {
                 MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.\nDer NTC Temperaturwert muss zwischen -40.0 und 125.0 liegen und maximal eine Nachkommastelle haben.");
                 return;
             }
 
-            double tempDoubleValue = double.Parse(Ntc100KInput.Replace(',', '.'), CultureInfo.InvariantCulture) * 10;
+            double tempDoubleValue = ntcValue * 10;
             int tempValue = (int)tempDoubleValue;
             int index = this.Profile.Commands.Count;
             if (SelectedProfileEntry != null)
@@ -1066,7 +1075,7 @@ namespace EWD100
             if (SelectedProgrammdata != null)
             {
                 double temperature;
-                if (!double.TryParse(SelectedProgrammdata.Temperature.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temperature))
+                if (!TryParseDegree(SelectedProgrammdata.Temperature, out temperature))
                 {
                     MessageBox.Show("Der eingegebene Temperaturwert ist ungültig, bitte korrigieren Sie diesen.");
                     return;

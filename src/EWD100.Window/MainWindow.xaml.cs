@@ -268,7 +268,7 @@ namespace EWD100
         /// root. The start must be a Visual or Visual3D, because VisualTreeHelper.GetParent throws
         /// for other element types.
         /// </summary>
-        private static T FindAnchestor<T>(DependencyObject current) where T : DependencyObject
+        private static T FindAncestor<T>(DependencyObject current) where T : DependencyObject
         {
             do
             {
@@ -806,7 +806,7 @@ namespace EWD100
             if (e.Data.GetDataPresent("myEwdCommand"))
             {
                 EwdCommand droppedItem = (EwdCommand)e.Data.GetData("myEwdCommand");
-                ListViewItem listviewItem = FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                ListViewItem listviewItem = FindAncestor<ListViewItem>((DependencyObject)e.OriginalSource);
                 if (listviewItem != null)
                 {
                     EwdCommand droppedOnItem = (EwdCommand)((ListView)sender).ItemContainerGenerator.
@@ -840,7 +840,7 @@ namespace EWD100
                 if (hasMovedDistance)
                 {
                     ListView listView = (ListView)sender;
-                    ListViewItem listViewItem = FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                    ListViewItem listViewItem = FindAncestor<ListViewItem>((DependencyObject)e.OriginalSource);
                     // Pressing on empty list space starts no drag.
                     if (listViewItem == null)
                         return;
@@ -906,12 +906,12 @@ namespace EWD100
 
         private void MenuOpenProfile_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog saveFileDialog = new OpenFileDialog();
-            saveFileDialog.Filter = "EWD100-Profil-Xml|*.xml";
-            if (saveFileDialog.ShowDialog() == true)
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "EWD100-Profil-Xml|*.xml";
+            if (openFileDialog.ShowDialog() == true)
             {
                 XmlSerializer ser = new XmlSerializer(typeof(EWD100Profile));
-                TextReader textReader = new StreamReader(saveFileDialog.FileName);
+                TextReader textReader = new StreamReader(openFileDialog.FileName);
                 try
                 {
                     // DTDs are refused and no resolver is set, so a profile file cannot pull in
@@ -1148,14 +1148,14 @@ namespace EWD100
 
         private void MenuOpenProgramm_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog saveFileDialog = new OpenFileDialog();
-            saveFileDialog.Filter = "CSV-Datei|*.csv";
-            if (saveFileDialog.ShowDialog() == true)
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = "CSV-Datei|*.csv";
+            if (openFileDialog.ShowDialog() == true)
             {
                 // The list is cleared before reading. If reading fails partway, the rows read so
                 // far remain.
                 this.Programmdatas.Clear();
-                StreamReader streamReader = new StreamReader(saveFileDialog.FileName);
+                StreamReader streamReader = new StreamReader(openFileDialog.FileName);
                 List<string> invalidEntries = new List<string>();
                 try
                 {

@@ -330,7 +330,7 @@ namespace EWD100
             {
                 // The answer needs at least 11 bytes before indexes up to 10 can be read. Without
                 // a connection, the dialog opens with no version strings.
-                byte[] answer = this.devicecommunication.SendCommandToDevice(0xF0, new byte[] { }, 15);
+                byte[] answer = this.devicecommunication.SendCommandToDevice((byte)Opcode.FirmwareVersion, new byte[] { }, 15);
                 if (answer.Length >= 11)
                 {
                     // The third version part is a 16-bit number, high byte first. Bytes 0x01, 0x02
@@ -421,7 +421,7 @@ namespace EWD100
 
             // Resistance is sent in ohms unchanged. An empty answer means the device did not
             // confirm.
-            byte[] answer = this.devicecommunication.SendCommandToDevice(0x10, ResistanceInput, 10);
+            byte[] answer = this.devicecommunication.SendCommandToDevice((byte)Opcode.Resistance, ResistanceInput, 10);
             if (answer.Length == 0)
             {
                 MessageBox.Show("Der Widerstand konnte nicht gesetzt werden");
@@ -443,7 +443,7 @@ namespace EWD100
             {
                 index = this.Profile.Commands.IndexOf(SelectedProfileEntry) + 1;
             }
-            this.Profile.Commands.Insert(index, new EwdCommand(0x10, ResistanceInput, "Widerstand(" + ResistanceInput + " Ω)"));
+            this.Profile.Commands.Insert(index, new EwdCommand((byte)Opcode.Resistance, ResistanceInput, "Widerstand(" + ResistanceInput + " Ω)"));
             SelectedProfileEntry = this.Profile.Commands[index];
         }
 
@@ -457,7 +457,7 @@ namespace EWD100
 
             // Pt temperatures go to the device in tenths of a degree, so 25 °C is sent as 250.
             int tempValue = this.Pt100Input * 10;
-            byte[] answer = this.devicecommunication.SendCommandToDevice(0x20, tempValue, 10);
+            byte[] answer = this.devicecommunication.SendCommandToDevice((byte)Opcode.Pt100, tempValue, 10);
             if (answer.Length == 0)
             {
                 MessageBox.Show("Der Pt 100 Temperaturwert konnte nicht gesetzt werden");
@@ -479,7 +479,7 @@ namespace EWD100
             {
                 index = this.Profile.Commands.IndexOf(SelectedProfileEntry) + 1;
             }
-            this.Profile.Commands.Insert(index, new EwdCommand(0x20, tempValue, "Pt 100 (" + Pt100Input + " °C)"));
+            this.Profile.Commands.Insert(index, new EwdCommand((byte)Opcode.Pt100, tempValue, "Pt 100 (" + Pt100Input + " °C)"));
             SelectedProfileEntry = this.Profile.Commands[index];
         }
 
@@ -492,7 +492,7 @@ namespace EWD100
             }
 
             int tempValue = this.Pt500Input * 10;
-            byte[] answer = this.devicecommunication.SendCommandToDevice(0x21, tempValue, 10);
+            byte[] answer = this.devicecommunication.SendCommandToDevice((byte)Opcode.Pt500, tempValue, 10);
             if (answer.Length == 0)
             {
                 MessageBox.Show("Der Pt 500 Temperaturwert konnte nicht gesetzt werden");
@@ -514,7 +514,7 @@ namespace EWD100
             {
                 index = this.Profile.Commands.IndexOf(SelectedProfileEntry) + 1;
             }
-            this.Profile.Commands.Insert(index, new EwdCommand(0x21, tempValue, "Pt 500 (" + Pt500Input + " °C)"));
+            this.Profile.Commands.Insert(index, new EwdCommand((byte)Opcode.Pt500, tempValue, "Pt 500 (" + Pt500Input + " °C)"));
             SelectedProfileEntry = this.Profile.Commands[index];
         }
 
@@ -527,7 +527,7 @@ namespace EWD100
             }
 
             int tempValue = this.Pt1000Input * 10;
-            byte[] answer = this.devicecommunication.SendCommandToDevice(0x22, tempValue, 10);
+            byte[] answer = this.devicecommunication.SendCommandToDevice((byte)Opcode.Pt1000, tempValue, 10);
             if (answer.Length == 0)
             {
                 MessageBox.Show("Der Pt 1000 Temperaturwert konnte nicht gesetzt werden");
@@ -549,7 +549,7 @@ namespace EWD100
             {
                 index = this.Profile.Commands.IndexOf(SelectedProfileEntry) + 1;
             }
-            this.Profile.Commands.Insert(index, new EwdCommand(0x22, tempValue, "Pt 1000 (" + Pt1000Input + " °C)"));
+            this.Profile.Commands.Insert(index, new EwdCommand((byte)Opcode.Pt1000, tempValue, "Pt 1000 (" + Pt1000Input + " °C)"));
             SelectedProfileEntry = this.Profile.Commands[index];
         }
 
@@ -567,7 +567,7 @@ namespace EWD100
             // NTC input may use a comma or a dot. The value is scaled to tenths and truncated by
             // the int cast: "-12,5" becomes -125 and "25.3" becomes 253.
             double tempValue = ntcValue * 10;
-            byte[] answer = this.devicecommunication.SendCommandToDevice(0x30, (int)tempValue, 10);
+            byte[] answer = this.devicecommunication.SendCommandToDevice((byte)Opcode.NTC10K, (int)tempValue, 10);
             if (answer.Length == 0)
             {
                 MessageBox.Show("Der NTC 10K Temperaturwert konnte nicht gesetzt werden");
@@ -593,7 +593,7 @@ namespace EWD100
             {
                 index = this.Profile.Commands.IndexOf(SelectedProfileEntry) + 1;
             }
-            this.Profile.Commands.Insert(index, new EwdCommand(0x30, tempValue, "NTC 10K (" + Ntc10KInput + " °C)"));
+            this.Profile.Commands.Insert(index, new EwdCommand((byte)Opcode.NTC10K, tempValue, "NTC 10K (" + Ntc10KInput + " °C)"));
             SelectedProfileEntry = this.Profile.Commands[index];
         }
 
@@ -609,7 +609,7 @@ namespace EWD100
             }
 
             double tempValue = ntcValue * 10;
-            byte[] answer = this.devicecommunication.SendCommandToDevice(0x31, (int)tempValue, 10);
+            byte[] answer = this.devicecommunication.SendCommandToDevice((byte)Opcode.NTC100K, (int)tempValue, 10);
             if (answer.Length == 0)
             {
                 MessageBox.Show("Der NTC 100K Temperaturwert konnte nicht gesetzt werden");
@@ -635,7 +635,7 @@ namespace EWD100
             {
                 index = this.Profile.Commands.IndexOf(SelectedProfileEntry) + 1;
             }
-            this.Profile.Commands.Insert(index, new EwdCommand(0x31, tempValue, "NTC 100K (" + Ntc100KInput + " °C)"));
+            this.Profile.Commands.Insert(index, new EwdCommand((byte)Opcode.NTC100K, tempValue, "NTC 100K (" + Ntc100KInput + " °C)"));
             SelectedProfileEntry = this.Profile.Commands[index];
         }
 

@@ -15,7 +15,7 @@ namespace EWD100.Validation
             // e.g. -195 passes and 12 fails.
             if (value <= MaxValue &&
                 value >= MinValue &&
-                value % 5 == 0)
+                value % Step == 0)
             {
                 return true;
             }

@@ -586,8 +586,7 @@ namespace EWD100
                 return;
             }
 
-            double tempDoubleValue = ntcValue * 10;
-            int tempValue = (int)tempDoubleValue;
+            int tempValue = (int)(ntcValue * 10);
             int index = this.Profile.Commands.Count;
             if (SelectedProfileEntry != null)
             {
@@ -628,8 +627,7 @@ namespace EWD100
                 return;
             }
 
-            double tempDoubleValue = ntcValue * 10;
-            int tempValue = (int)tempDoubleValue;
+            int tempValue = (int)(ntcValue * 10);
             int index = this.Profile.Commands.Count;
             if (SelectedProfileEntry != null)
             {

@@ -211,7 +211,7 @@ namespace EWD100
             if (resistanceValueIsOk == true)
             {
                 // Sent in whole ohms, e.g. 4700 goes out as 4700.
-                comPortDevice.SendCommandToDevice((byte)Opcode.Resistance, (int)resistanceValue, 10);
+                comPortDevice.SendCommandToDevice((byte)Opcode.Resistance, resistanceValue, 10);
             }
             else
             {
@@ -246,7 +246,7 @@ namespace EWD100
             if (pt100ValueIsOk == true)
             {
                 // Sent in tenths of a degree, e.g. 25 °C goes out as 250.
-                comPortDevice.SendCommandToDevice((byte)Opcode.Pt100, (int)(pt100Value * 10), 10);
+                comPortDevice.SendCommandToDevice((byte)Opcode.Pt100, pt100Value * 10, 10);
             }
             else
             {
@@ -278,7 +278,7 @@ namespace EWD100
             bool pt500ValueIsOk = Validation.PtDegreeValidator.Validate(pt500Value);
             if (pt500ValueIsOk == true)
             {
-                comPortDevice.SendCommandToDevice((byte)Opcode.Pt500, (int)(pt500Value * 10), 10);
+                comPortDevice.SendCommandToDevice((byte)Opcode.Pt500, pt500Value * 10, 10);
             }
             else
             {
@@ -310,7 +310,7 @@ namespace EWD100
             bool pt1000ValueIsOk = Validation.PtDegreeValidator.Validate(pt1000Value);
             if (pt1000ValueIsOk == true)
             {
-                comPortDevice.SendCommandToDevice((byte)Opcode.Pt1000, (int)(pt1000Value * 10), 10);
+                comPortDevice.SendCommandToDevice((byte)Opcode.Pt1000, pt1000Value * 10, 10);
             }
             else
             {
@@ -409,9 +409,8 @@ namespace EWD100
             {
                 return "Die Version konnte nicht gelesen werden";
             }
-            string result = "Bootloader Version: " + response[3] + "." + response[4] + "." + ((response[5] << 8) + response[6]) +
+            return "Bootloader Version: " + response[3] + "." + response[4] + "." + ((response[5] << 8) + response[6]) +
                 "\r\nApplication Version: " + response[7] + "." + response[8] + "." + ((response[9] << 8) + response[10]);
-            return result;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace EWD100.Validation
             // Only the range is checked; Step is not used here, and the caller rounds to one
             // decimal place.
             if (value <= MaxValue &&
-                value >= (double)MinValue)
+                value >= MinValue)
             {
                 return true;
             }
